@@ -64,11 +64,11 @@ public class CCS_BackTileController : MonoBehaviour {
     void OnMouseUp()
     {
         // Clicks are ignored while network control is off or the pointer is over UI.
-        if (CCS_Data.Instance().netControllClickable == false)
+        if (GameData.Instance().netControllClickable == false)
         {
             return;
         }
-        if (CCS_Data.Instance().IsPointerOverUI() == true)
+        if (GameData.Instance().IsPointerOverUI() == true)
         {
             return;
         }
@@ -76,7 +76,7 @@ public class CCS_BackTileController : MonoBehaviour {
         {
             return;
         }
-        CCS_AudioManager.Instance().PlayExfSound(AudioType.put_tile);
+        AudioManager.Instance.PlayExfSound(AudioType.put_tile);
 
         PlaceNewTile();
     }
@@ -85,29 +85,29 @@ public class CCS_BackTileController : MonoBehaviour {
         GameObject go = GameObject.Find("TileRoot");
         if (go)
         {
-            CCS_TilesMgr tm = go.GetComponent<CCS_TilesMgr>();
+            TilesMgr tm = go.GetComponent<TilesMgr>();
             if (tm)
             {
-                CCS_TileController tc = null;
+                TileController tc = null;
                 // The first click creates the new tile and shows the action buttons; later clicks
                 // only move it here.
                 if (!tm.NewTile)
                 {
                     tm.AddTile(gameObject);
-                    tc = tm.NewTile.GetComponent<CCS_TileController>();
+                    tc = tm.NewTile.GetComponent<TileController>();
                     tc.SetIndex(indexX, indexY);
                     tc.SetRelateTileInfo(tm.GetCurTileID(), relateTileID, relateTileEdgeID, relateTileDirect, relateTileEdgeList);
                     // Each placement turns the tile once, so clicking the same slot steps through
                     // its rotations.
                     tc.RotateTile();
                     GameObject tmpGo = GameObject.Find("Canvas/GameBottom");
-                    CCS_GameBottomDlg dlg = tmpGo.GetComponent<CCS_GameBottomDlg>();
+                    GameBottomDlg dlg = tmpGo.GetComponent<GameBottomDlg>();
                     dlg.SetBtnsVisible(true,0);
                 }
                 else
                 {
                     tm.ResetNewTilePos(transform.position);
-                    tc = tm.NewTile.GetComponent<CCS_TileController>();
+                    tc = tm.NewTile.GetComponent<TileController>();
                     tc.SetIndex(indexX, indexY);
                     tc.SetRelateTileInfo(tm.GetCurTileID(), relateTileID, relateTileEdgeID, relateTileDirect, relateTileEdgeList);
                     tc.RotateTile();

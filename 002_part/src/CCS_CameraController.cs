@@ -25,7 +25,7 @@ public class CCS_CameraController : MonoBehaviour
     const float orthographicSizeSpeed = 0.3f;
     internal static bool bCameraIsON = true;
     private Camera m_camera;
-    CCS_TilesMgr m_tilesMgr;
+    TilesMgr m_tilesMgr;
     CameraStatus m_eCameraStatus;
 
 
@@ -60,7 +60,7 @@ public class CCS_CameraController : MonoBehaviour
     {
         m_camera = GetComponent<Camera>();
         GameObject t = GameObject.Find("TileRoot");
-        m_tilesMgr = t.GetComponent<CCS_TilesMgr>();
+        m_tilesMgr = t.GetComponent<TilesMgr>();
         // Start in free control, otherwise Update would run Move or Zoom toward an unset
         // destination.
         m_eCameraStatus = CameraStatus.cs_fingerTouch;
@@ -190,7 +190,7 @@ public class CCS_CameraController : MonoBehaviour
         }
     }
     //对准一个瓦片，将此瓦片移动到镜头中心
-    public void MoveToTile(CCS_TileController tc)
+    public void MoveToTile(TileController tc)
     {
         // Tiles closer than 0.34 units to the camera are not worth an animated move.
         if (Vector3.Distance(transform.position, tc.transform.position) < 0.34f)
@@ -210,7 +210,7 @@ public class CCS_CameraController : MonoBehaviour
     }
 
     //把一个瓦片移动到镜头中心，然后放大瓦片至最大
-    public void ZoomInTile(CCS_TileController tc)
+    public void ZoomInTile(TileController tc)
     {
         // Already zoomed in to size 3, so a second zoom-in would overwrite the saved origin with
         // the zoomed pose.

@@ -11,19 +11,19 @@ public class CCS_FlagBorderController : MonoBehaviour
     /// </summary>
     void OnMouseUp()
     {
-        if (!CCS_Data.Instance().netControllClickable)
+        if (!GameData.Instance().netControllClickable)
         {
             return;
         }
-        CCS_AudioManager.Instance().PlayExfSound(AudioType.put_flag);
-        CCS_TileController tileController = gameObject.GetComponentInParent<CCS_TileController>();
+        AudioManager.Instance.PlayExfSound(AudioType.put_flag);
+        TileController tileController = gameObject.GetComponentInParent<TileController>();
         tileController.PlaceFlag(this.transform);
 
         GameObject obj = GameObject.Find("Canvas");
         if (obj)
         {
             GameObject objGameBottom = GameObject.Find("Canvas/GameBottom");
-            CCS_GameBottomDlg ccBottomDlg = objGameBottom.GetComponent<CCS_GameBottomDlg>();
+            GameBottomDlg ccBottomDlg = objGameBottom.GetComponent<GameBottomDlg>();
             ccBottomDlg.SetBtnsVisible(true, 1);
         }
 

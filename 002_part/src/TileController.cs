@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using DG.Tweening;
 using LitJson;
-using xlXmpp;
 using UnityEngine.UI;
 
 /// <summary>
@@ -170,6 +169,11 @@ public class TileController : MonoBehaviour
                 nEdgeRotateIndex = 0;
             }
         }
+    }
+
+    public int GetRotateCount()
+    {
+        return tileEdgeRotateList.Count;
     }
 
     //图块固定之后，图块脚本停止运行

@@ -1,9 +1,9 @@
 using UnityEngine;
 using System;
 
-public class CCS_AudioManager : MonoBehaviour {
+public class AudioManager : MonoBehaviour {
 
-    private static CCS_AudioManager instance = null;
+    private static AudioManager instance = null;
     [SerializeField]
     private AudioSource efxSource;
     [SerializeField]
@@ -23,9 +23,9 @@ public class CCS_AudioManager : MonoBehaviour {
     public AudioClip bg_music_game;
 
     private BgAudioType playingBgAudioType = BgAudioType.unknow;
-    public static CCS_AudioManager Instance()
+    public static AudioManager Instance
     {
-        return instance;
+        get { return instance; }
     }
 
      /// <summary>

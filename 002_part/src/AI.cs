@@ -1,9 +1,19 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-public class CCS_AI {
+public class AI {
 
-    public CCS_AI()
+    private static AI instance = null;
+    public static AI Instance()
+    {
+        if (instance == null)
+        {
+            instance = new AI();
+        }
+        return instance;
+    }
+
+    public AI()
     {
 
     }
@@ -86,7 +96,7 @@ public class CCS_AI {
         FlagColor flagColor = FlagColor.Purple;
 
         GameObject tileRoot = GameObject.Find("TileRoot");
-        CCS_TilesMgr tilesMgr = tileRoot.GetComponent<CCS_TilesMgr>();
+        TilesMgr tilesMgr = tileRoot.GetComponent<TilesMgr>();
         List<GameObject> backTileObjList = tilesMgr.GetBackTileList();
         List<IndexData> indexList = new List<IndexData>();
 
@@ -98,14 +108,14 @@ public class CCS_AI {
 
         for (int i = 0; i < backTileObjList.Count; ++i)
         {
-            CCS_BackTileController backTile = backTileObjList[i].GetComponent<CCS_BackTileController>();
+            BackTileController backTile = backTileObjList[i].GetComponent<BackTileController>();
 
             for (int j = 0; j < backTile.relateTileEdgeList.Count; ++j)
             {
                 // Each trial move puts the shared new tile on this slot, so the final move must
                 // reposition it.
                 backTile.PlaceNewTile();
-                CCS_TileController newTile = tilesMgr.NewTile.GetComponent<CCS_TileController>();
+                TileController newTile = tilesMgr.NewTile.GetComponent<TileController>();
 
                 int nRound = 0;
                 // Tiles 1, 2 and 23 are tried in only one rotation; others in as many as
@@ -281,7 +291,7 @@ public class CCS_AI {
         if (tilesMgr.NewTile)
         {
             GameObject go = GameObject.Find("Canvas/GameBottom");
-            CCS_GameBottomDlg dlg = go.GetComponent<CCS_GameBottomDlg>();
+            GameBottomDlg dlg = go.GetComponent<GameBottomDlg>();
 
             // An index past the list means no candidate was found, and the AI shows "Leave!".
             if (nRandomIndex >= indexList.Count)
@@ -291,10 +301,10 @@ public class CCS_AI {
             }
 
             GameObject placeBackTile = indexList[nRandomIndex].placeBackTile;
-            CCS_BackTileController backTile = placeBackTile.GetComponent<CCS_BackTileController>();
+            BackTileController backTile = placeBackTile.GetComponent<BackTileController>();
 
             int nPlaceTileDir = indexList[nRandomIndex].nPlaceTileDir;
-            CCS_TileController newTile = tilesMgr.NewTile.GetComponent<CCS_TileController>();
+            TileController newTile = tilesMgr.NewTile.GetComponent<TileController>();
 
             int nPlaceFlagIndex = -1;
             if (indexList[nRandomIndex].nPlaceFlagIndex > -1)
@@ -315,7 +325,7 @@ public class CCS_AI {
             tilesMgr.MoveCamera();
 
             tilesMgr.CalcLastRoundData(false);
-            tilesMgr.RoundStart();
+            tilesMgr.GameStart();
             dlg.SetBtnsVisible(false, 0);
             dlg.ResetCountdownTime();
 
