@@ -1,15 +1,11 @@
 using System;
 using System.Threading;
-using MiniJSON;
 using System.Collections.Generic;
 using XMPP.protocol.x.muc;
 using XMPP;
 using System.Timers;
 using UnityEngine;
-using XMPP.protocol.iq.disco;
 using System.Linq;
-using XMPP.protocol.iq.disco.info;
-using XMPP.protocol.iq.disco.items;
 using XMPP.protocol.iq.register;
 
 namespace XMPP
@@ -337,7 +333,10 @@ namespace XMPP
             // the roster ends are rejoined.
             foreach (XMPPRoom room in roomMessageFilter)
             {
-                room.leaveCallback(room);
+                if (room.leaveCallback != null)
+                {
+                    room.leaveCallback(room);
+                }
             }
             roomMessageFilter.Clear();
             if (reConnectingCallback != null)
