@@ -30,6 +30,14 @@ public class HostShell
     public const float FrameTime = 1f / 30f;
 
     TextWriter output;
+    System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+    double nextFrame;
+
+    /// <summary>
+    /// Frames paced to the wall clock, for the online modes (net, watch), whose messages arrive
+    /// in real time; otherwise frames run as fast as they can, only in the commands.
+    /// </summary>
+    public bool RealTime;
 
     /// <summary>Registers the scenes (each load reported to output); Start then loads one.</summary>
     public HostShell(TextWriter output)
@@ -63,6 +71,7 @@ public class HostShell
                 {
                     throw new ArgumentException(mode + " USER PASSWORD ROOM");
                 }
+                RealTime = true;
                 // ONLINE ENTRY: logs in, joins the room; the server's game state loads the Game scene
                 NetManager.Instance().StartOnline(args[1], args[2], args[3], mode == "watch");
                 break;
@@ -188,6 +197,15 @@ public class HostShell
     {
         for (int i = 0; i < n && !Engine.QuitRequested; i++)
         {
+            if (RealTime)
+            {
+                double now = clock.Elapsed.TotalSeconds;
+                nextFrame = Math.Max(nextFrame + FrameTime, now);
+                if (nextFrame > now)
+                {
+                    System.Threading.Thread.Sleep(TimeSpan.FromSeconds(nextFrame - now));
+                }
+            }
             Engine.Step(FrameTime);
         }
     }

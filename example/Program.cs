@@ -2,8 +2,10 @@
 // and runs the typed lines of the script file or stdin; time passes only in the commands (see
 // HostShell).
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using UnityEngine;
 
 static class Program
@@ -30,9 +32,27 @@ static class Program
             Console.Error.WriteLine(e.Message + "\nusage: Host ai [NICKNAME] | standalone | hall | net USER PASSWORD ROOM | watch USER PASSWORD ROOM [--script FILE]");
             return 2;
         }
-        string line;
-        while (!Engine.QuitRequested && (line = input.ReadLine()) != null)
+        // in real time the frames go on while no line is typed
+        BlockingCollection<string> lines = new BlockingCollection<string>();
+        Thread reader = new Thread(() =>
         {
+            string l;
+            while ((l = input.ReadLine()) != null)
+            {
+                lines.Add(l);
+            }
+            lines.CompleteAdding();
+        });
+        reader.IsBackground = true;
+        reader.Start();
+        while (!Engine.QuitRequested && !lines.IsCompleted)
+        {
+            string line;
+            if (!lines.TryTake(out line, shell.RealTime ? 0 : Timeout.Infinite))
+            {
+                shell.Frames(1);
+                continue;
+            }
             if (echo)
             {
                 Console.WriteLine("> " + line);

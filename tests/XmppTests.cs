@@ -228,6 +228,7 @@ public class XmppTests : IDisposable
         ProsodyFixture.Start();
         Assert.True(loop.Until(() => Count(l => l == "connect " + a) == 3, 15));
         Assert.False(loop.Until(() => Count(l => l.StartsWith("join " + a)) == 3, 2));
+        Assert.Equal(0, offThread);
     }
 
     [Fact]

@@ -333,9 +333,13 @@ namespace XMPP
             // the roster ends are rejoined.
             foreach (XMPPRoom room in roomMessageFilter)
             {
-                if (room.leaveCallback != null)
+                if (IsMainThread || (uiContext == null))
                 {
                     room.leaveCallback(room);
+                }
+                else
+                {
+                    uiContext.Send(roomLeaveCallbackUI, room);
                 }
             }
             roomMessageFilter.Clear();
@@ -364,6 +368,12 @@ namespace XMPP
         private void reConnectingCallbackUI(object obj)
         {
             reConnectingCallback(this);
+        }
+
+        private void roomLeaveCallbackUI(object obj)
+        {
+            XMPPRoom room = (XMPPRoom)obj;
+            room.leaveCallback(room);
         }
 
         //断开连接回调

@@ -89,6 +89,12 @@ public class NetManager
 	/// </summary>
 	public void StartOnline(string user, string password, string roomName, bool bWatch)
 	{
+		if (client != null)
+		{
+			client.disConnect();
+			client = null;
+		}
+		room = null;
 		this.password = password;
 		this.roomName = roomName.ToLower();
 		this.bWatch = bWatch;
@@ -138,12 +144,6 @@ public class NetManager
 		userData.roomItemDataList.Add(item);
 		userData.curInRoomID = item.roomid;
 		state = OnlineState.Joining;
-
-		if (client != null && client.isconnected)
-		{
-			JoinRoom();
-			return;
-		}
 
 		XMPPClient.Config config = new XMPPClient.Config();
 		config.host = settings.chathost;

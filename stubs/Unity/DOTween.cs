@@ -9,8 +9,9 @@ using UnityEngine.UI;
 namespace DG.Tweening
 {
     public delegate void TweenCallback();
-    public enum LoopType { Restart, Yoyo, Incremental }
-    public enum Ease { Unset, Linear, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic, InBack, OutBack, InOutBack }
+    /// <summary>Loops restart from the beginning.</summary>
+    public enum LoopType { Restart }
+    public enum Ease { Unset, Linear, InQuad, OutQuad, InOutQuad, OutBack }
 
     public abstract class Tween
     {
@@ -18,9 +19,8 @@ namespace DG.Tweening
         internal float duration;
         internal float delay;
         internal int loops = 1;
-        internal LoopType loopType = LoopType.Restart;
         internal Ease ease = Ease.OutQuad;
-        internal TweenCallback onStart, onComplete, onUpdate;
+        internal TweenCallback onStart, onComplete;
         internal bool killed, started, complete, nested;
         float delayLeft = -1f;
         float position;
@@ -50,13 +50,11 @@ namespace DG.Tweening
                 {
                     position += dt;
                     Render(position);
-                    Fire(onUpdate);
                     return false;
                 }
                 dt -= remain;
                 position = duration;
                 Render(duration);
-                Fire(onUpdate);
                 loopsDone++;
                 if (loops >= 0 && loopsDone >= Math.Max(1, loops))
                 {
@@ -107,10 +105,6 @@ namespace DG.Tweening
                 case Ease.Unset:
                 case Ease.OutQuad: return 1 - (1 - x) * (1 - x);
                 case Ease.InOutQuad: return x < 0.5f ? 2 * x * x : 1 - 2 * (1 - x) * (1 - x);
-                case Ease.InCubic: return x * x * x;
-                case Ease.OutCubic: return 1 - (1 - x) * (1 - x) * (1 - x);
-                case Ease.InOutCubic: return x < 0.5f ? 4 * x * x * x : 1 - 4 * (1 - x) * (1 - x) * (1 - x);
-                case Ease.InBack: return x * x * ((s + 1) * x - s);
                 case Ease.OutBack: { float y = x - 1; return y * y * ((s + 1) * y + s) + 1; }
                 default: return x;
             }
@@ -169,10 +163,8 @@ namespace DG.Tweening
 
         public Sequence Append(Tween t) { lastStart = duration; Add(duration, t, null); return this; }
         public Sequence Join(Tween t) { Add(lastStart, t, null); return this; }
-        public Sequence Insert(float atPosition, Tween t) { lastStart = atPosition; Add(atPosition, t, null); return this; }
         public Sequence AppendInterval(float interval) { duration += interval; return this; }
         public Sequence AppendCallback(TweenCallback callback) { Add(duration, null, callback); return this; }
-        public Sequence InsertCallback(float atPosition, TweenCallback callback) { Add(atPosition, null, callback); return this; }
 
         internal override void BeginLoop()
         {
@@ -249,10 +241,8 @@ namespace DG.Tweening
     {
         public static T SetEase<T>(this T t, Ease ease) where T : Tween { t.ease = ease; return t; }
         public static T SetDelay<T>(this T t, float delay) where T : Tween { t.delay = delay; return t; }
-        public static T SetLoops<T>(this T t, int loops, LoopType loopType = LoopType.Restart) where T : Tween { t.loops = loops; t.loopType = loopType; return t; }
-        public static T SetTarget<T>(this T t, object target) where T : Tween { t.target = target; return t; }
+        public static T SetLoops<T>(this T t, int loops, LoopType loopType = LoopType.Restart) where T : Tween { t.loops = loops; return t; }
         public static T OnStart<T>(this T t, TweenCallback action) where T : Tween { t.onStart = action; return t; }
-        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { t.onUpdate = action; return t; }
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
     }
 
@@ -265,7 +255,6 @@ namespace DG.Tweening
             if (complete && !t.complete && !float.IsInfinity(t.FullDuration)) t.Advance(t.delay + t.FullDuration + 1f);
             t.killed = true;
         }
-        public static bool IsActive(this Tween t) { return t != null && !t.killed && !t.complete; }
     }
 
     public static class ShortcutExtensions

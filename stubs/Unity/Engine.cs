@@ -144,7 +144,7 @@ namespace UnityEngine
                 {
                     mb.notified = false;
                     CallMessage(mb, "OnDisable");
-                    if (!go.activeInHierarchy) StopCoroutines(mb, null);
+                    if (!go.activeInHierarchy) StopCoroutines(mb);
                 }
             }
             if (deep)
@@ -476,19 +476,19 @@ namespace UnityEngine
             {
                 behaviours.RemoveAll(b => ReferenceEquals(b, mb));
                 invokes.RemoveAll(i => ReferenceEquals(i.target, mb));
-                StopCoroutines(mb, null);
+                StopCoroutines(mb);
             }
             c.destroyed = true;
         }
 
         // ---------------- Invoke ----------------
 
-        class InvokeEntry { public MonoBehaviour target; public string method; public float time; public float repeat; }
+        class InvokeEntry { public MonoBehaviour target; public string method; public float time; }
         static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
 
-        internal static void AddInvoke(MonoBehaviour mb, string method, float delay, float repeat)
+        internal static void AddInvoke(MonoBehaviour mb, string method, float delay)
         {
-            invokes.Add(new InvokeEntry { target = mb, method = method, time = Time.time + Math.Max(0f, delay), repeat = repeat });
+            invokes.Add(new InvokeEntry { target = mb, method = method, time = Time.time + Math.Max(0f, delay) });
         }
         internal static void CancelInvoke(MonoBehaviour mb, string method) { invokes.RemoveAll(i => ReferenceEquals(i.target, mb) && (method == null || i.method == method)); }
         internal static bool IsInvoking(MonoBehaviour mb, string method) { return invokes.Exists(i => ReferenceEquals(i.target, mb) && (method == null || i.method == method)); }
@@ -499,9 +499,7 @@ namespace UnityEngine
             due.Sort((a, b) => a.time.CompareTo(b.time));
             foreach (InvokeEntry e in due)
             {
-                if (!invokes.Contains(e)) continue;
-                if (e.repeat > 0) e.time += e.repeat;
-                else invokes.Remove(e);
+                if (!invokes.Remove(e)) continue;
                 if (e.target.destroyed) continue;
                 MethodInfo m = Lookup(e.target.GetType(), e.method);
                 if (m == null) Debug.LogError("Trying to Invoke method: " + e.target.GetType().Name + "." + e.method + " couldn't be called.");
@@ -514,7 +512,6 @@ namespace UnityEngine
         class Runner
         {
             public MonoBehaviour owner;
-            public IEnumerator root;
             public Stack<IEnumerator> stack = new Stack<IEnumerator>();
             public Coroutine handle = new Coroutine();
             public object wait;
@@ -531,17 +528,17 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + mb.name + "' is inactive!");
                 return null;
             }
-            Runner r = new Runner { owner = mb, root = routine };
+            Runner r = new Runner { owner = mb };
             r.stack.Push(routine);
             runners.Add(r);
             Advance(r);
             return r.handle;
         }
 
-        internal static void StopCoroutines(MonoBehaviour mb, IEnumerator routine)
+        internal static void StopCoroutines(MonoBehaviour mb)
         {
             foreach (Runner r in runners)
-                if (ReferenceEquals(r.owner, mb) && (routine == null || r.root == routine)) r.handle.stopped = true;
+                if (ReferenceEquals(r.owner, mb)) r.handle.stopped = true;
         }
 
         static void Advance(Runner r)
@@ -602,8 +599,6 @@ namespace UnityEngine
         public static void QueueMouse(Vector3 screenPosition, bool pressed) { Input.mouseQueue.Enqueue((screenPosition, pressed)); }
         /// <summary>Queues the touches of one coming frame (no touches in frames with none queued).</summary>
         public static void QueueTouches(params Touch[] touches) { Input.touchQueue.Enqueue(touches); }
-        /// <summary>Queues a key press for the next frame (GetKeyDown/GetKey that frame, GetKeyUp the next).</summary>
-        public static void PressKey(KeyCode key) { Input.keyQueue.Enqueue(key); }
 
         static void SendMouseEvents()
         {

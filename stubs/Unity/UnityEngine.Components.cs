@@ -11,9 +11,6 @@ namespace UnityEngine
     {
         public bool orthographic = true;
         public float orthographicSize = 5f;
-        public float fieldOfView = 60f;
-        public float depth;
-        public Color backgroundColor = Color.black;
 
         /// <summary>First enabled camera on an active object tagged "MainCamera" or named "Main Camera", else the first one.</summary>
         public static Camera main
@@ -32,9 +29,6 @@ namespace UnityEngine
             }
         }
 
-        public float aspect { get { return Screen.width / (float)Screen.height; } }
-        public int pixelWidth { get { return Screen.width; } }
-        public int pixelHeight { get { return Screen.height; } }
         float UnitsPerPixel { get { return 2f * orthographicSize / Screen.height; } }
 
         /// <summary>Orthographic, camera rotation ignored; screen z is the distance in front of the camera.</summary>
@@ -56,14 +50,12 @@ namespace UnityEngine
     {
         public bool enabled = true;
         public int sortingOrder;
-        public string sortingLayerName = "Default";
     }
 
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite;
         public Color color = Color.white;
-        public bool flipX, flipY;
     }
 
     /// <summary>A blank sprite: a name and a size, no pixels.</summary>
@@ -125,16 +117,10 @@ namespace UnityEngine
             hits.Sort((a, b) => a.transform.position.z.CompareTo(b.transform.position.z));
             return hits.ToArray();
         }
-        public static Collider2D OverlapPoint(Vector2 point)
-        {
-            Collider2D[] all = OverlapPointAll(point);
-            return all.Length > 0 ? all[0] : null;
-        }
     }
 
     public class AudioClip : Object
     {
-        public float length;
         public AudioClip() { }
         public AudioClip(string name) { objName = name; }
     }
@@ -143,11 +129,7 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public float volume = 1f;
         public float pitch = 1f;
-        public bool loop;
-        public bool mute;
-        public bool playOnAwake = true;
         bool playing, paused;
         public bool isPlaying { get { return playing; } }
 
@@ -160,15 +142,10 @@ namespace UnityEngine
         public void UnPause() { if (paused) { playing = true; paused = false; } }
     }
 
-    public class Canvas : Behaviour
-    {
-        public int sortingOrder;
-    }
+    public class Canvas : Behaviour { }
 
     public class CanvasGroup : Behaviour
     {
         public float alpha = 1f;
-        public bool interactable = true;
-        public bool blocksRaycasts = true;
     }
 }

@@ -4,7 +4,6 @@
 // Engine), and WWW/WWWForm (real HTTP through HttpClient, file:// reads).
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -40,17 +39,13 @@ namespace UnityEngine
         public static void LogError(object message) { Write(LogType.Error, message); }
         public static void LogException(Exception e) { Write(LogType.Exception, e); }
         public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
-        public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }
-        public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
     }
 
     public static class Time
     {
-        static readonly Stopwatch clock = Stopwatch.StartNew();
         public static float deltaTime { get; internal set; }
         public static float time { get; internal set; }
         public static int frameCount { get; internal set; }
-        public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds; } }
     }
 
     public enum RuntimePlatform { WindowsEditor, OSXEditor, LinuxEditor, WindowsPlayer, OSXPlayer, LinuxPlayer, Android, IPhonePlayer }
@@ -70,10 +65,8 @@ namespace UnityEngine
             get { return streaming ?? Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); }
             set { streaming = value; }
         }
-        public static string dataPath { get { return AppContext.BaseDirectory; } }
         public static bool isPlaying { get { return true; } }
         public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
-        public static string version = "1.0";
         public static void OpenURL(string url) { Debug.Log("[browser] would open " + url); }
         public static void Quit() { Debug.Log("[app] quit"); Engine.QuitRequested = true; }
     }
@@ -130,16 +123,14 @@ namespace UnityEngine
         public TouchPhase phase;
     }
 
-    public enum KeyCode { None = 0, Backspace = 8, Return = 13, Escape = 27, Space = 32, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276, Mouse0 = 323 }
+    public enum KeyCode { None, Space, UpArrow, DownArrow, RightArrow, LeftArrow }
 
-    /// <summary>Read by the game; fed by the host through Engine.Click/QueueMouse/QueueTouches/PressKey.</summary>
+    /// <summary>Read by the game; fed by the host through Engine.Click/QueueMouse/QueueTouches.</summary>
     public static class Input
     {
         internal static readonly Queue<(Vector3 pos, bool pressed)> mouseQueue = new Queue<(Vector3, bool)>();
         internal static readonly Queue<Touch[]> touchQueue = new Queue<Touch[]>();
-        internal static readonly Queue<KeyCode> keyQueue = new Queue<KeyCode>();
         static bool pressed, down, up;
-        static KeyCode keyDown = KeyCode.None, keyUp = KeyCode.None;
         static Touch[] current = new Touch[0];
 
         public static Vector3 mousePosition { get; set; }
@@ -150,9 +141,7 @@ namespace UnityEngine
         {
             mouseQueue.Clear();
             touchQueue.Clear();
-            keyQueue.Clear();
             pressed = down = up = false;
-            keyDown = keyUp = KeyCode.None;
             current = new Touch[0];
         }
 
@@ -168,8 +157,6 @@ namespace UnityEngine
                 pressed = m.pressed;
             }
             current = touchQueue.Count > 0 ? touchQueue.Dequeue() : new Touch[0];
-            keyUp = keyDown;
-            keyDown = keyQueue.Count > 0 ? keyQueue.Dequeue() : KeyCode.None;
         }
 
         public static bool GetMouseButton(int button) { return button == 0 && pressed; }
@@ -178,10 +165,9 @@ namespace UnityEngine
         public static int touchCount { get { return current.Length; } }
         public static Touch[] touches { get { return (Touch[])current.Clone(); } }
         public static Touch GetTouch(int index) { return current[index]; }
-        public static bool GetKey(KeyCode key) { return key != KeyCode.None && key == keyDown; }
-        public static bool GetKeyDown(KeyCode key) { return key != KeyCode.None && key == keyDown; }
-        public static bool GetKeyUp(KeyCode key) { return key != KeyCode.None && key == keyUp; }
-        /// <summary>No axes on this host.</summary>
+        /// <summary>No keyboard and no axes on this host.</summary>
+        public static bool GetKeyDown(KeyCode key) { return false; }
+        public static bool GetKeyUp(KeyCode key) { return false; }
         public static float GetAxis(string axisName) { return 0f; }
     }
 
@@ -190,11 +176,10 @@ namespace UnityEngine
         internal readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
         public void AddField(string fieldName, string value) { fields.Add(new KeyValuePair<string, string>(fieldName, value)); }
         public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
-        public byte[] data { get { return new FormUrlEncodedContent(fields).ReadAsByteArrayAsync().Result; } }
     }
 
     /// <summary>Real HTTP GET (or form POST) through HttpClient, file:// read from disk; yield it to wait.</summary>
-    public class WWW : CustomYieldInstruction, IDisposable
+    public class WWW : CustomYieldInstruction
     {
         static readonly HttpClient http = new HttpClient();
         readonly Task task;
@@ -204,7 +189,6 @@ namespace UnityEngine
 
         public WWW(string url) : this(url, (HttpContent)null) { }
         public WWW(string url, WWWForm form) : this(url, new FormUrlEncodedContent(form.fields)) { }
-        public WWW(string url, byte[] postData) : this(url, new ByteArrayContent(postData ?? new byte[0])) { }
         WWW(string url, HttpContent post)
         {
             this.url = url;
@@ -236,6 +220,5 @@ namespace UnityEngine
         {
             get { Texture2D t = new Texture2D(2, 2); t.LoadImage(bytes); return t; }
         }
-        public void Dispose() { }
     }
 }

@@ -9,7 +9,6 @@ namespace UnityEngine.UI
     public class Graphic : UIBehaviour
     {
         public Color color = Color.white;
-        public bool raycastTarget = true;
         public RectTransform rectTransform { get { return transform as RectTransform; } }
     }
 
@@ -18,7 +17,6 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         public string text = "";
-        public int fontSize = 14;
     }
 
     public class Image : MaskableGraphic
@@ -45,8 +43,6 @@ namespace UnityEngine.UI
         {
             public string text;
             public Sprite image;
-            public OptionData() { }
-            public OptionData(string text) { this.text = text; }
         }
 
         public Text captionText;
@@ -54,12 +50,6 @@ namespace UnityEngine.UI
         public int value;
         public List<OptionData> options = new List<OptionData>();
 
-        public void ClearOptions() { options.Clear(); value = 0; }
-        public void AddOptions(List<string> list) { foreach (string s in list) options.Add(new OptionData(s)); }
-        public void RefreshShownValue()
-        {
-            if (captionText != null) captionText.text = value >= 0 && value < options.Count ? options[value].text : "";
-        }
         /// <summary>The list's blocker; this host opens no list, so only subclasses call these.</summary>
         protected virtual GameObject CreateBlocker(Canvas rootCanvas)
         {
