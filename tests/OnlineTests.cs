@@ -113,6 +113,7 @@ public class OnlineTests : IDisposable
                 client.connect();
             }).Wait();
             Assert.True(Until(() => joined.IsSet));
+            SeenIn(roomname, user);
         }
 
         public static string Post(string path, string form)
@@ -172,8 +173,13 @@ public class OnlineTests : IDisposable
     void StartOnline(string user, string room, bool watch)
     {
         NetManager.Instance().StartOnline(user, "pw", room, watch);
-        Assert.True(Until(() => NetManager.Instance().room != null));
-        Until(() => false, 0.5);
+        SeenIn(room, user);
+    }
+
+    /// <summary>Until the game server has seen the user come into the room.</summary>
+    static void SeenIn(string room, string user)
+    {
+        Assert.True(Until(() => { lock (serverLog) return serverLog.Contains(room + ": " + user + " in"); }));
     }
 
     static void AssertTileOnBoard(RecordData r)
@@ -316,6 +322,39 @@ public class OnlineTests : IDisposable
         records.ForEach(AssertTileOnBoard);
         PlaceOwnTile();
         Assert.Equal(actorNow.user, (string)waiting.Next("GameRoundPrepareEnd")["userid"]);
+    }
+
+    [Fact]
+    public void Drop_ChatServerRestart_RejoinsAndRecoversTheGame()
+    {
+        string me = U("d"), room = U("r");
+        StartOnline(me, room, false);
+        Bot other = AddBot(U("o"), room);
+        JsonData card = other.Next("GameStart");
+        Assert.True(Until(() => BackTiles > 0));
+        List<RecordData> records = new List<RecordData>();
+        for (int round = 0; round < 2; round++)
+        {
+            if (Turn(card).user == me)
+            {
+                PlaceOwnTile();
+                records.Add(JsonMapper.ToObject<RecordData>(other.Next("GameRoundPrepareEnd").ToJson()));
+            }
+            else
+            {
+                records.Add(other.Place(card, Board));
+                other.Next("GameRoundPrepareEnd");
+            }
+            card = other.Next("GameRoundCard");
+        }
+        Assert.True(Until(() => records.All(r => Board.GetTile(r.indexX, r.indexY) != null)));
+
+        TilesMgr before = Board;
+        ProsodyFixture.Kill();
+        ProsodyFixture.Start();
+        Assert.True(Until(() => Board != null && Board != before && BackTiles > 0, 40));
+        records.ForEach(AssertTileOnBoard);
+        Assert.Equal(Turn(card).user == me, GameData.Instance().netControllClickable);
     }
 
     /// <summary>Loads the Game scene in the mode with the given records and recovery round.</summary>

@@ -36,7 +36,7 @@ public class RulesTests
         GameData.Instance().PlayRecordData();
         Assert.NotNull(tm.GetTile(x, y));
         shell.Wait(6);
-        Assert.Equal(0, Engine.ExceptionCount);
+        Assert.True(Engine.ExceptionCount == 0, "" + Engine.LastException);
     }
 
     int Score(int player)

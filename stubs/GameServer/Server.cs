@@ -59,13 +59,23 @@ namespace GameServer
             config.resource = settings.resource;
             client = new XMPPClient(config);
             client.connectCallback = OnConnect;
-            client.disConnectCallback = (c, type) => log("chat disconnected: " + type);
+            client.disConnectCallback = OnDisConnect;
             client.reConnectingCallback = c => log("chat reconnecting");
             client.receivedMessageCallback = OnMessage;
             XmppClientConnection conn = (XmppClientConnection)typeof(XMPPClient)
                 .GetField("mConn", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
             conn.OnPresence += OnPresence;
             client.connect();
+        }
+
+        //the chat server went away (e.g. shut down): log in again
+        void OnDisConnect(XMPPClient c, XMPPClient.DisConnType type)
+        {
+            log("chat disconnected: " + type);
+            if (type != XMPPClient.DisConnType.UserDisConnect)
+            {
+                new Thread(() => { Thread.Sleep(1000); c.connect(); }) { IsBackground = true }.Start();
+            }
         }
 
         public void Stop()
@@ -111,8 +121,7 @@ namespace GameServer
                             reply["data"] = CanJoin(form["userid"], form["roomname"], form["watch"] == "1");
                             break;
                         default:
-                            ctx.Response.StatusCode = 404;
-                            break;
+                            throw new ArgumentException("no service " + path);
                     }
                 }
                 reply["result"] = (int)WebResult.Success;
