@@ -28,6 +28,8 @@ public class GameSceneTests
         Engine.Reset();
         UnityEngine.Random.InitState(7);
         Screen.orientation = ScreenOrientation.LandscapeLeft;
+        // as in a new process: a game left before (e.g. at its end) may have locked the input
+        GameData.Instance().netControllClickable = true;
         shell = new HostShell(output);
         shell.Start(args);
     }
@@ -85,9 +87,10 @@ public class GameSceneTests
             dealt[tm.GetCurTileID()]++;
             TileController tc = PlayTurn(players[0].score == 0 || flags < 3);
             flags += tc.GetFlag() != null ? 1 : 0;
-            // each OK ends the round: the tile stays and the next is dealt
+            // each OK ends the round: the tile stays, the buttons go and the next tile is dealt
             Assert.Same(tc, tm.GetTile(tc.GetIndexX(), tc.GetIndexY()));
-            Assert.True(tm.GetCurTileIndex() == index + 1 || GameData.Instance().bGameOver, index + " -> " + tm.GetCurTileIndex() + " " + order.Count + " " + tc.GetTileID());
+            Assert.False(HostShell.Lookup("Canvas/GameBottom/ButtonOK").activeSelf || HostShell.Lookup("Canvas/GameBottom/ButtonCancel").activeSelf);
+            Assert.True(tm.GetCurTileIndex() == index + 1 || GameData.Instance().bGameOver);
         }
         shell.Wait(20);
         Assert.Equal(0, Engine.ExceptionCount);
@@ -96,7 +99,7 @@ public class GameSceneTests
         List<int> sorted = new List<int>(order);
         sorted.Sort();
         Assert.NotEqual(sorted, order);
-        Assert.True(flags > 0 && players[0].score > 0, flags + " " + players[0].score);
+        Assert.True(flags > 0 && players[0].score > 0);
         Assert.Equal(players[0].score.ToString(), TextAt("Canvas/GameTop/ImageBg/Player/PlayerInfo0/TextScore"));
         Assert.False(HostShell.Lookup("Canvas/GameEnd").activeSelf);
     }

@@ -125,7 +125,7 @@ public class HallTests
         Assert.False(At("Canvas/RuleIntroduce").activeSelf);
         foreach (string p in new[] { "HallBottom", "Hall", "Background" }) Assert.True(At("Canvas/" + p).activeSelf);
 
-        // the Back key returns as well, once per opening: a second opening's first key is another
+        // the Back key returns as well; a view handles only the first key it gets
         shell.Run("send Canvas/RuleIntroduce SetActive true");
         shell.Run("key " + (int)AndroidKeyCode.BACK);
         Assert.False(At("Canvas/RuleIntroduce").activeSelf);
@@ -288,6 +288,10 @@ public class HallTests
         {
             using (TcpClient conn = server.AcceptTcpClient())
             {
+                // the client's stream header: it is connected
+                conn.ReceiveTimeout = 5000;
+                StreamReader r = new StreamReader(conn.GetStream());
+                Assert.Equal('<', (char)r.Peek());
                 shell.Run("send Canvas/QuitTip SetActive true");
                 shell.Run("send Canvas/QuitTip OnClick_Cancel");
                 Assert.False(At("Canvas/QuitTip").activeSelf);
@@ -299,8 +303,6 @@ public class HallTests
                 Assert.Null(GameObject.Find("GlobalListener"));
                 Assert.Equal("Login", SceneManager.GetActiveScene().name);
                 // the client ends its stream: the server reads to the end
-                conn.ReceiveTimeout = 5000;
-                StreamReader r = new StreamReader(conn.GetStream());
                 Assert.EndsWith("</stream:stream>", r.ReadToEnd());
             }
         }

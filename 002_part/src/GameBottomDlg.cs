@@ -148,9 +148,9 @@ public class GameBottomDlg : MonoBehaviour
                 }
             case 1:
                 {
-                    if (GameData.Instance().runMode == RunMode.AI)
+                    if (GameData.Instance().runMode == RunMode.AI || GameData.Instance().runMode == RunMode.Standalone)
                     {
-                        //hide and show in ai mode
+                        //hide and show in ai and standalone mode
                         SetBtnsVisible(false, btnMode);
                     }
                     else if (GameData.Instance().runMode == RunMode.Net)
