@@ -145,9 +145,11 @@ public class OnlineTests : IDisposable
         /// <summary>Places the card on a free spot of the watching board, with the tile's first flag spot.</summary>
         public RecordData Place(JsonData card, TilesMgr board)
         {
+            Assert.True(Until(() => BackTiles > 0 && NetManager.Instance().netRecvMsg.GetNetRecvTileIndex() == (int)card[card.ContainsKey("curTileIndex") ? "curTileIndex" : "tileIndex"]));
             BackTileController spot = board.GetBackTileList()[0].GetComponent<BackTileController>();
             int tileID = Turn(card).tile;
-            RecordData r = new RecordData { userid = user, tileID = tileID, indexX = spot.GetIndexX(), indexY = spot.GetIndexY(), direct = 1 };
+            RecordData r = new RecordData { userid = user, tileID = tileID, indexX = spot.GetIndexX(), indexY = spot.GetIndexY() };
+            r.direct = Enumerable.Range(0, 4).First(d => Fits(board, tileID, r.indexX, r.indexY, d));
             r.seq = GameData.Instance().tileInfoMgr.flagPosInfoList.First(f => f.tileID == tileID).sequence;
             JsonData msg = JsonMapper.ToObject(JsonMapper.ToJson(r));
             msg["msgType"] = (int)MsgType.gameCtrl;
@@ -155,6 +157,20 @@ public class OnlineTests : IDisposable
             Send(msg.ToJson());
             return r;
         }
+    }
+
+    /// <summary>Whether the tile turned to direct meets each neighbour with an edge it may touch.</summary>
+    static bool Fits(TilesMgr board, int tileID, int x, int y, int direct)
+    {
+        for (int side = 0; side < 4; side++)
+        {
+            TileController t = board.GetTile(x + (side == 0 ? -1 : side == 2 ? 1 : 0), y + (side == 1 ? -1 : side == 3 ? 1 : 0));
+            List<int> edges = new List<int>();
+            if (t == null) continue;
+            GameData.Instance().tileInfoMgr.GetTileEdgeList(t.GetTileID(), board.ModifyEdgeByDirect((side + 2) % 4, t.GetDirect()), tileID, ref edges);
+            if (!edges.Contains((side + 4 - direct) % 4)) return false;
+        }
+        return true;
     }
 
     /// <summary>Whose round and which tile: a round card, or the game's state (start, recovery).</summary>
