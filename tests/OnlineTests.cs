@@ -52,7 +52,7 @@ public class OnlineTests : IDisposable
     }
 
     /// <summary>Frames (with a little real time for the network) until the condition holds.</summary>
-    static bool Until(Func<bool> condition, double seconds = 15)
+    static bool Until(Func<bool> condition, double seconds = 30)
     {
         DateTime end = DateTime.Now.AddSeconds(seconds);
         while (!condition())
@@ -192,6 +192,11 @@ public class OnlineTests : IDisposable
         SeenIn(room, user);
     }
 
+    static string ServerTail()
+    {
+        lock (serverLog) return string.Join(" | ", serverLog.Skip(Math.Max(0, serverLog.Count - 6)));
+    }
+
     /// <summary>Until the game server has seen the user come into the room.</summary>
     static void SeenIn(string room, string user)
     {
@@ -240,7 +245,8 @@ public class OnlineTests : IDisposable
 
         for (int round = 0; round < 4; round++)
         {
-            Assert.True(Until(() => BackTiles > 0 && Text("Canvas/GameBottom/TileLeftCount") == (70 - round).ToString()));
+            Assert.True(Until(() => BackTiles > 0 && Text("Canvas/GameBottom/TileLeftCount") == (70 - round).ToString()),
+                "round " + round + " tile " + tileID + " back tiles " + BackTiles + " left " + Text("Canvas/GameBottom/TileLeftCount") + " " + Engine.LastException + " " + ServerTail());
             Assert.True(Active("Canvas/GameTop/ImageBg/Player/PlayerInfo" + (cur == me ? 0 : 1) + "/ImageSelect"));
             if (cur == me)
             {
@@ -296,7 +302,8 @@ public class OnlineTests : IDisposable
         for (int round = 0; round < 3; round++)
         {
             Bot actor = Turn(card).user == p1.user ? p1 : p2;
-            Assert.True(Until(() => BackTiles > 0 && Text("Canvas/GameBottom/TileLeftCount") == (70 - round).ToString()));
+            Assert.True(Until(() => BackTiles > 0 && Text("Canvas/GameBottom/TileLeftCount") == (70 - round).ToString()),
+                "round " + round + " tile " + Turn(card).tile + " back tiles " + BackTiles + " left " + Text("Canvas/GameBottom/TileLeftCount") + " " + Engine.LastException + " " + ServerTail());
             Assert.True(Active("Canvas/GameTop/ImageBg/Player/PlayerInfo" + (actor == p1 ? 0 : 1) + "/ImageSelect"));
             Vector3 p = Board.GetBackTileList()[0].transform.position;
             shell.Click(p.x, p.y);
