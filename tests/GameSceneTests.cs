@@ -141,18 +141,9 @@ public class GameSceneTests
     public void TheLibraryCountsTheStartTileAsUsedAndGreysAKindThatIsUsedUp()
     {
         // an online game's records: a city cap (kind 2, one in the deck) and a kind 3 like the start tile
-        Engine.Reset();
-        UserData u = NetManager.Instance().userData;
-        u.userid = u.nickname = "a";
-        u.ResetAllRecordData();
-        u.roomMemberDataList.Clear();
-        u.roomMemberDataList.Add(new RoomMemberData { userid = "a", nickName = "a" });
-        u.recordDataList.Add(new RecordData { userid = "a", tileID = 2, indexX = 0, indexY = 1, direct = 0, seq = -1 });
-        u.recordDataList.Add(new RecordData { userid = "a", tileID = 3, indexX = 1, indexY = 0, direct = 0, seq = -1 });
-        GameData.Instance().runMode = RunMode.Net;
-        shell = new HostShell(output);
-        SceneManager.LoadScene("Game");
-        shell.Frames(2);
+        shell = RulesTests.LoadRecordedGame(output, new[] { "a" },
+            new RecordData { userid = "a", tileID = 2, indexX = 0, indexY = 1, direct = 0, seq = -1 },
+            new RecordData { userid = "a", tileID = 3, indexX = 1, indexY = 0, direct = 0, seq = -1 });
         Assert.NotNull(Mgr.GetTile(1, 0));
 
         shell.Run("send Canvas/GameBottom OnClick_TileLibrary");

@@ -16,18 +16,31 @@ public class RulesTests
 
     public RulesTests()
     {
+        shell = LoadRecordedGame(TextWriter.Null, new[] { "a", "b" });
+        tm = GameObject.Find("TileRoot").GetComponent<TilesMgr>();
+    }
+
+    /// <summary>
+    /// Loads the Game scene of an online game (RunMode.Net) as user "a", with these members in
+    /// seat order and these records replayed.
+    /// </summary>
+    internal static HostShell LoadRecordedGame(TextWriter output, string[] members, params RecordData[] records)
+    {
         Engine.Reset();
         UserData u = NetManager.Instance().userData;
         u.userid = u.nickname = "a";
         u.ResetAllRecordData();
         u.roomMemberDataList.Clear();
-        u.roomMemberDataList.Add(new RoomMemberData { userid = "a", nickName = "a" });
-        u.roomMemberDataList.Add(new RoomMemberData { userid = "b", nickName = "b" });
+        foreach (string m in members)
+        {
+            u.roomMemberDataList.Add(new RoomMemberData { userid = m, nickName = m });
+        }
+        u.recordDataList.AddRange(records);
         GameData.Instance().runMode = RunMode.Net;
-        shell = new HostShell(TextWriter.Null);
+        HostShell shell = new HostShell(output);
         SceneManager.LoadScene("Game");
         shell.Frames(2);
-        tm = GameObject.Find("TileRoot").GetComponent<TilesMgr>();
+        return shell;
     }
 
     void Play(string user, int tileID, int x, int y, int direct, int seq = -1)
