@@ -192,6 +192,33 @@ public class GameSceneTests
         Assert.True(out1 > 6.67f);
         shell.Run("pinch 100");
         Assert.True(Cam.orthographicSize < out1);
+        // two fingers moved together keep their distance, so the size stays
+        for (int i = 0; i < 5; i++)
+        {
+            Engine.QueueTouches(new Touch { fingerId = 0, position = new Vector2(100 + i, 300), phase = TouchPhase.Moved },
+                new Touch { fingerId = 1, position = new Vector2(400 + i, 300), phase = TouchPhase.Moved });
+        }
+        shell.Frames(1);
+        float held = Cam.orthographicSize;
+        shell.Frames(5);
+        Assert.Equal(held, Cam.orthographicSize);
+        Assert.Equal(0, Engine.ExceptionCount);
+    }
+
+    [Fact]
+    public void TheOtherCameraHandlerFollowsTheDeviceToLandscapeAndBack()
+    {
+        Start("ai", "Tom");
+        Input.deviceOrientation = DeviceOrientation.Portrait;
+        Cam.gameObject.GetComponent<CameraController>().enabled = false;
+        Cam.gameObject.AddComponent<CCS_CameraController>();
+        CanvasScaler scaler = GameObject.Find("Canvas").GetComponent<CanvasScaler>();
+        Input.deviceOrientation = DeviceOrientation.LandscapeLeft;
+        shell.Frames(1);
+        Assert.Equal(1f, scaler.matchWidthOrHeight);
+        Input.deviceOrientation = DeviceOrientation.Portrait;
+        shell.Frames(1);
+        Assert.Equal(0f, scaler.matchWidthOrHeight);
         Assert.Equal(0, Engine.ExceptionCount);
     }
 

@@ -125,14 +125,15 @@ public class HallTests
         Assert.False(At("Canvas/RuleIntroduce").activeSelf);
         foreach (string p in new[] { "HallBottom", "Hall", "Background" }) Assert.True(At("Canvas/" + p).activeSelf);
 
-        // the Back key returns as well; a view handles only the first key it gets
+        // the Back key returns as well, after other keys too
         shell.Run("send Canvas/RuleIntroduce SetActive true");
         shell.Run("key " + (int)AndroidKeyCode.BACK);
         Assert.False(At("Canvas/RuleIntroduce").activeSelf);
         shell.Run("send Canvas/RuleIntroduce SetActive true");
         shell.Run("key 3");
-        shell.Run("key " + (int)AndroidKeyCode.BACK);
         Assert.True(At("Canvas/RuleIntroduce").activeSelf);
+        shell.Run("key " + (int)AndroidKeyCode.BACK);
+        Assert.False(At("Canvas/RuleIntroduce").activeSelf);
         Assert.Equal(0, Engine.ExceptionCount);
     }
 

@@ -330,8 +330,9 @@ namespace XMPP
         {
             // Every tracked room gets its leave callback and the list is emptied. A reconnect that
             // finishes after this point therefore rejoins no rooms; only rooms still listed when
-            // the roster ends are rejoined.
-            foreach (XMPPRoom room in roomMessageFilter)
+            // the roster ends are rejoined. Each loop over the list walks a copy, so the timer and
+            // network threads can clear or walk it at the same time.
+            foreach (XMPPRoom room in roomMessageFilter.ToList())
             {
                 if (IsMainThread || (uiContext == null))
                 {
@@ -420,7 +421,7 @@ namespace XMPP
             if (isReconnecting)
             {
                 isReconnecting = false;
-                foreach (XMPPRoom room in roomMessageFilter)
+                foreach (XMPPRoom room in roomMessageFilter.ToList())
                 {
                     // The room's presence handler is detached before the rejoin, so a handler
                     // attached again by join is not stacked on top of the old one.
@@ -611,7 +612,7 @@ namespace XMPP
                 {
                     string roomname = message.From.User;
                     string roomDomain = message.From.Server;
-                    foreach (XMPPRoom room in roomMessageFilter)
+                    foreach (XMPPRoom room in roomMessageFilter.ToList())
                     {
                         // A room matches on both room name and room server. Only the first
                         // matching room receives the message.

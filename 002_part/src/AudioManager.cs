@@ -127,11 +127,11 @@ public class AudioManager : MonoBehaviour {
 
     public void StopBackgroundMusic()
     {
-        // The type is cleared only when music was playing, so a stopped source keeps its last
-        // type.
+        // The type is cleared even while the music is paused, so the same music can be asked for
+        // again.
+        playingBgAudioType = BgAudioType.unknow;
         if (musicSource.isPlaying)
         {
-            playingBgAudioType = BgAudioType.unknow;
             musicSource.Stop();    
         }
     }

@@ -116,9 +116,9 @@ public class CCS_CameraController : MonoBehaviour
                 // Pan speed scales with zoom: at size 6.67 the factor is 1, at size 20.01 it is
                 // about 3, so a drag covers a similar screen distance at any zoom.
                 float speedOffset = m_camera.orthographicSize / 6.67f;
-                // Dividing deltaPosition by deltaTime turns the drag into a speed, so a given drag
-                // moves further on slow frames than fast ones.
-                transform.Translate(new Vector3(-Input.touches[0].deltaPosition.x / Time.deltaTime * 0.0002f * speedOffset, -Input.touches[0].deltaPosition.y / Time.deltaTime * 0.0002f * speedOffset, 0));
+                // The camera moves with the finger's travel (0.006 units a pixel at size 6.67), so a
+                // given drag pans as far at any frame rate.
+                transform.Translate(new Vector3(-Input.touches[0].deltaPosition.x * 0.006f * speedOffset, -Input.touches[0].deltaPosition.y * 0.006f * speedOffset, 0));
 
                 LimitToRectangle();
             }
@@ -156,7 +156,7 @@ public class CCS_CameraController : MonoBehaviour
             if (Input.GetTouch(0).phase == TouchPhase.Moved || Input.GetTouch(1).phase == TouchPhase.Moved)
             {
                 // Distances are truncated to whole pixels, so a change under one pixel counts as a
-                // pinch (-1).
+                // pinch (-1) but zooms nothing.
                 int oldDis = (int)Vector2.Distance(oposition1, oposition2);
                 int curDis = (int)Vector2.Distance(temppos1, temppos2);
 
@@ -170,7 +170,7 @@ public class CCS_CameraController : MonoBehaviour
                 {
                     inputDir[1] = -1;
                 }
-                if (inputDir[0] == inputDir[1])
+                if (inputDir[0] == inputDir[1] && curDis != oldDis)
                 {
                     float speed = orthographicSizeSpeed;
                     if (curDis < oldDis)
@@ -327,12 +327,13 @@ public class CCS_CameraController : MonoBehaviour
 
     void CheckScreenOrientation()
     {
-        // The saved orientation is never updated here, so the scaler is set again on every frame
-        // while the device is away from its starting orientation.
+        // The saved orientation follows the device, so each change of orientation sets the scaler
+        // once, the way back to the starting orientation too.
         if (Input.deviceOrientation == deviceOrientation)
         {
             return;
         }
+        deviceOrientation = Input.deviceOrientation;
 
         switch (Input.deviceOrientation)
         {

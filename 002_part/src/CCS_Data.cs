@@ -227,9 +227,8 @@ public class CCS_Data
         int value = 0;
         for (int i = 0; i < tileIndexList.Length; i++)
         {
-            // The exclusive upper bound means the last slot is never a swap target, though it can
-            // still move when its own turn comes.
-            index = Random.Range(0, tileIndexList.Length - 1);
+            // The upper bound is exclusive, so every slot, the last one too, can be a swap target.
+            index = Random.Range(0, tileIndexList.Length);
             value = tileIndexList[i];
             tileIndexList[i] = tileIndexList[index];
             tileIndexList[index] = value;

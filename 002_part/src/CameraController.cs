@@ -77,9 +77,9 @@ public class CameraController : MonoBehaviour
 				// swipe covers the same screen distance.
 				float p = m_camera.orthographicSize/6.67f;
 				
-				// Dividing by deltaTime turns the per-frame finger delta into a speed, so pan
-				// distance depends on frame time as well as finger travel.
-				transform.Translate(new Vector3(-Input.touches[0].deltaPosition.x / Time.deltaTime * 0.0002f*p, -Input.touches[0].deltaPosition.y / Time.deltaTime * 0.0002f*p, 0));
+				// The camera moves with the finger's travel (0.006 units a pixel at size 6.67), so
+				// pan distance does not depend on frame time.
+				transform.Translate(new Vector3(-Input.touches[0].deltaPosition.x * 0.006f*p, -Input.touches[0].deltaPosition.y * 0.006f*p, 0));
 				LimitToRectangle();
 			}
 		}
@@ -117,7 +117,7 @@ public class CameraController : MonoBehaviour
 				int dis1 = (int)(Vector2.Distance(position1, position2));
 				
 				// Keeps the last two pinch directions; zoom only changes when both agree, which
-				// filters out one-frame jitter in finger distance.
+				// filters out one-frame jitter in finger distance, and the distance changed.
 				inputDir[0] = inputDir[1];
 				if(dis1 > dis0)
 					inputDir[1] = 1;
@@ -127,7 +127,7 @@ public class CameraController : MonoBehaviour
 				// This local speed hides the public field; each accepted pinch frame changes the
 				// size by a fixed 0.3.
 				float speed = orthographicSizeSpeed;
-				if(inputDir[0] == inputDir[1])
+				if(inputDir[0] == inputDir[1] && dis1 != dis0)
 				{
 					if(dis1 < dis0)
 						speed = -orthographicSizeSpeed;

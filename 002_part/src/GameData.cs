@@ -186,9 +186,9 @@ public class GameData
         int index = 0;
         for (int i = 0; i < tileIndexList.Length; i++)
         {
-			// Random.Range with ints excludes the max, so the last slot is only reached by swaps
-			// from other positions and the shuffle is not uniform.
-			num = UnityEngine.Random.Range(0, tileIndexList.Length - 1);
+			// Random.Range with ints excludes the max, so every slot, the last one too, can be a
+			// swap target.
+			num = UnityEngine.Random.Range(0, tileIndexList.Length);
 			index = tileIndexList[i];
 			tileIndexList[i] = tileIndexList[num];
 			tileIndexList[num] = index;

@@ -64,8 +64,8 @@ public class RuleIntroduceDlg : MonoBehaviour
         GameObject webview = GameObject.Instantiate(prefab);
         webview.name = "WebView";
         webview.transform.SetParent(transform, false);
-        // The handler unsubscribes itself on the first key, so only one key press per opening is
-        // handled.
+        // The handler unsubscribes itself when the Back key closes the page; other keys leave it in
+        // place.
         webview.GetComponent<UniWebView>().OnKeyCodeReceived += OnKeyCodeReceived;
         webview.GetComponent<UniWebView>().urlOnStart = NetManager.Instance().systemConfigData.ruleintroduceurl;
         webview.GetComponent<UniWebView>().Show();
@@ -73,11 +73,11 @@ public class RuleIntroduceDlg : MonoBehaviour
 
     private void OnKeyCodeReceived(UniWebView webView, int keyCode)
     {
-        webView.GetComponent<UniWebView>().OnKeyCodeReceived -= OnKeyCodeReceived;
         // The Back key closes the page only while this dialog is active, so a late key event
         // cannot reopen the hall twice.
         if (keyCode == (int)AndroidKeyCode.BACK && transform.gameObject.activeSelf)
         {
+            webView.GetComponent<UniWebView>().OnKeyCodeReceived -= OnKeyCodeReceived;
             ReturnBtnClick();
         }
     }

@@ -100,7 +100,7 @@ public class UnlockGameDlg : MonoBehaviour
             dlg.goldButton.SetActive(true);
             dlg.goldOriginButton.SetActive(false);
             // The discounted price is rounded down, e.g. price 99 at 0.85 gives floor(84.15) = 84.
-            dlg.goldDiscountPrice.text = Mathf.Floor( data.goldprice * (float) data.golddiscount).ToString();
+            dlg.goldDiscountPrice.text = System.Math.Floor( data.goldprice * (decimal) data.golddiscount).ToString();
             dlg.goldButtonOriginPrice.text = data.goldprice.ToString();
             // The label shows the multiplier times ten with one decimal, e.g. 0.85 becomes "8.5折".
             dlg.goldDiscount.text = string.Format("{0}折", (data.golddiscount * 10).ToString("0.0"));
@@ -116,7 +116,7 @@ public class UnlockGameDlg : MonoBehaviour
         {
             dlg.stoneButton.SetActive(true);
             dlg.stoneOriginButton.SetActive(false);
-            dlg.stoneDiscountPrice.text = Mathf.Floor( data.stoneprice * (float) data.stonediscount).ToString();
+            dlg.stoneDiscountPrice.text = System.Math.Floor( data.stoneprice * (decimal) data.stonediscount).ToString();
             dlg.stoneButtonOriginPrice.text =  data.stoneprice.ToString();
             dlg.stoneDiscount.text = string.Format("{0}折", (data.stonediscount * 10).ToString("0.0"));
         }
