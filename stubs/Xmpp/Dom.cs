@@ -1,5 +1,5 @@
 // Stand-in for the XMPP client library's XML tree and address types (the library itself is not
-// served by any registry). Written from the calls of 001_XMPP/src: an element with its attributes,
+// served by any registry). Written from the calls of XMPP/src: an element with its attributes,
 // children and text, written out as XML; and a Jid (user@server/resource).
 using System.Collections.Generic;
 using System.Security;

@@ -1,5 +1,5 @@
 // Stand-in for the XMPP client library's connection (the library itself is not served by any
-// registry), written from the calls of 001_XMPP/src only. A real client over TCP: stream and
+// registry), written from the calls of XMPP/src only. A real client over TCP: stream and
 // features, in-band registration (when RegisterAccount is set) or SASL PLAIN, resource bind,
 // session, roster request, initial presence; then messages and presences in and out.
 // Each Open() starts a session on a thread of its own; its events are raised on that thread, and

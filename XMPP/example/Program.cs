@@ -1,7 +1,7 @@
 // The chat wrapper's example: XMPPClient and XMPPRoom against the project's prosody
 // (bash prosody/start.sh, localhost:15222). It prints every callback with the thread it ran on;
 // the main thread calls connect() and pumps its SynchronizationContext, as the engine's frame loop does.
-//   dotnet run --project 001_XMPP/example [-- SECONDS]
+//   dotnet run --project XMPP/example [-- SECONDS]
 // With SECONDS, user a stays online that long at the end: restart prosody meanwhile to see it reconnect.
 using System;
 using System.Collections.Concurrent;
