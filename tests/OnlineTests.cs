@@ -14,7 +14,7 @@ using XMPP;
 using Xunit;
 
 /// <summary>
-/// Online play (issues 4 and 5): the game's own client (NetManager, scenes of the host) against
+/// Online play: the game's own client (NetManager, scenes of the host) against
 /// prosody and the game server stand-in; other seats are bots speaking the server's messages.
 /// </summary>
 [Collection("prosody")]

@@ -189,22 +189,22 @@ public class AI {
                                         case FlagPosType.City:
                                             {
                                                 //分别获得过渡城市tileIndex和tileID
-                                                int[] tileInde1x = { 3, 4, 7, 8, 9, 10, 11 };
-                                                int[] tileInde2x = { 5, 6, 12, 13, 14, 15 };
-                                                int[] tileInde3x = { 16, 17, 18, 19 };
+                                                int[] tileIndex1 = { 3, 4, 7, 8, 9, 10, 11 };
+                                                int[] tileIndex2 = { 5, 6, 12, 13, 14, 15 };
+                                                int[] tileIndex3 = { 16, 17, 18, 19 };
                                                 if (info.tileID == 2)
                                                 {
                                                     indexData.nUncompleteScore = nUncomplete - 2;
                                                 }
-                                                else if (IsExist(tileInde3x, info.tileID))
+                                                else if (IsExist(tileIndex3, info.tileID))
                                                 {
                                                     indexData.nUncompleteScore = nUncomplete - 2;
                                                 }
-                                                else if (IsExist(tileInde2x, info.tileID))
+                                                else if (IsExist(tileIndex2, info.tileID))
                                                 {
                                                     indexData.nUncompleteScore = nUncomplete;
                                                 }
-                                                else if (IsExist(tileInde1x, info.tileID))
+                                                else if (IsExist(tileIndex1, info.tileID))
                                                 {
                                                     indexData.nUncompleteScore = nUncomplete + 1;
                                                 }

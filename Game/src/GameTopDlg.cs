@@ -287,7 +287,7 @@ public class GameTopDlg : MonoBehaviour
         txtScore.text = score.ToString();
     }
 
-    #region Wathc
+    #region Watch
     // 高亮下一个玩家
     public void UpdateWhoAct(string userid)
     {

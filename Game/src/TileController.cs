@@ -506,10 +506,10 @@ public class TileController : MonoBehaviour
             int tempSubEdge = temp * 3 + (2 - (subEdge % 3));
             List<int> subEdgeList = new List<int>();
             List<int> grassEdgeTypeList = new List<int>();
-            int TPIndex = GetFlagPosRemainSubEdgeList(subEdgeType, tempSubEdge, tileController.allFlagPosInfoList, subEdgeList, grassEdgeTypeList);
-            if (TPIndex >= 0)
+            int flagPosIndex = GetFlagPosRemainSubEdgeList(subEdgeType, tempSubEdge, tileController.allFlagPosInfoList, subEdgeList, grassEdgeTypeList);
+            if (flagPosIndex >= 0)
             {
-                FlagPosInfo flagPosInfo = tileController.allFlagPosInfoList[TPIndex];
+                FlagPosInfo flagPosInfo = tileController.allFlagPosInfoList[flagPosIndex];
                 for (int i = 0; i < recordAllTileFlagDataList.Count; i++)
                 {
                     // A segment that was already visited counts as connected and adds no frontier;
@@ -1351,10 +1351,10 @@ public class TileController : MonoBehaviour
             int tempSubEdge = temp * 3 + (2 - (subEdge % 3));
             List<int> subEdgeList = new List<int>();
             List<int> grassEdgeTypeList = new List<int>();
-            int TPIndex = GetFlagPosRemainSubEdgeList(subEdgeType, tempSubEdge, tileController.allFlagPosInfoList, subEdgeList, grassEdgeTypeList);
-            if (TPIndex >= 0)
+            int flagPosIndex = GetFlagPosRemainSubEdgeList(subEdgeType, tempSubEdge, tileController.allFlagPosInfoList, subEdgeList, grassEdgeTypeList);
+            if (flagPosIndex >= 0)
             {
-                FlagPosInfo flagPosInfo = tileController.allFlagPosInfoList[TPIndex];
+                FlagPosInfo flagPosInfo = tileController.allFlagPosInfoList[flagPosIndex];
 
                 for (int i = 0; i < recordAllTileFlagDataList.Count; i++)
                 {

@@ -98,8 +98,8 @@ public class TilesMgr : MonoBehaviour
         checkTileList.Add(firstTileCtrler);
         allTileList.Add(firstTile);
 
-        GameObject background = GameObject.Find("Canvas/GameBottom");
-        GameBottomDlg gameBottomDlg = background.GetComponent<GameBottomDlg>();
+        GameObject gameBottom = GameObject.Find("Canvas/GameBottom");
+        GameBottomDlg gameBottomDlg = gameBottom.GetComponent<GameBottomDlg>();
         gameBottomDlg.SetBtnsVisible(false, 0);
     }
 
@@ -131,13 +131,13 @@ public class TilesMgr : MonoBehaviour
             Destroy(curArrangeImg);
         }
 
-        GameObject bonusSlot = GameObject.Find("Canvas/GameBottom/ImageTile");
+        GameObject imageTileSlot = GameObject.Find("Canvas/GameBottom/ImageTile");
 
-        curArrangeImg = Instantiate(imageTiles_Prefab[curTileID], Vector3.zero, Quaternion.identity, bonusSlot.transform) as GameObject;
+        curArrangeImg = Instantiate(imageTiles_Prefab[curTileID], Vector3.zero, Quaternion.identity, imageTileSlot.transform) as GameObject;
         curArrangeImg.transform.localPosition = Vector3.zero;
     }
 
-    bool AddBackTileInfo(int indexX, int indexY)
+    bool IsBackTileAdded(int indexX, int indexY)
     {
         for (int i = 0; i < backTileList.Count; i++) {
             BackTileController backTileCtrler = backTileList[i].GetComponent<BackTileController>();
@@ -150,7 +150,7 @@ public class TilesMgr : MonoBehaviour
 
     void AddBackTile(int indexX, int indexY, TileController tc, int relateTileEdgeID, List<int> relateTileEdgeList)
     {
-        if (!AddBackTileInfo(indexX, indexY)) {
+        if (!IsBackTileAdded(indexX, indexY)) {
             //没有添加，则新建
             float posX = indexX * 1.36f;
             float posY = indexY * 1.36f;
@@ -216,9 +216,9 @@ public class TilesMgr : MonoBehaviour
     public BackTileController GetBackTile(int indexX, int indexY)
     {
         for (int i = 0; i < backTileList.Count; i++) {
-            BackTileController backitctrler = backTileList[i].GetComponent<BackTileController>();
-            if (indexX == backitctrler.GetIndexX() && indexY == backitctrler.GetIndexY()) {
-                return backitctrler;
+            BackTileController backTileCtrler = backTileList[i].GetComponent<BackTileController>();
+            if (indexX == backTileCtrler.GetIndexX() && indexY == backTileCtrler.GetIndexY()) {
+                return backTileCtrler;
             }
         }
         return null;
@@ -238,8 +238,8 @@ public class TilesMgr : MonoBehaviour
     private bool IsExistBackTile(int indexX, int indexY)
     {
         for (int i = 0; i < backTileList.Count; i++) {
-            BackTileController backitctrler = backTileList[i].GetComponent<BackTileController>();
-            if (indexX == backitctrler.GetIndexX() && indexY == backitctrler.GetIndexY()) {
+            BackTileController backTileCtrler = backTileList[i].GetComponent<BackTileController>();
+            if (indexX == backTileCtrler.GetIndexX() && indexY == backTileCtrler.GetIndexY()) {
                 return true;
             }
         }
@@ -627,8 +627,8 @@ public class TilesMgr : MonoBehaviour
         tc.DestroyFlag();
         SetBackTileVisible(true);
 
-        GameObject background = GameObject.Find("Canvas/GameBottom");
-        GameBottomDlg gameBottomDlg = background.GetComponent<GameBottomDlg>();
+        GameObject gameBottom = GameObject.Find("Canvas/GameBottom");
+        GameBottomDlg gameBottomDlg = gameBottom.GetComponent<GameBottomDlg>();
         gameBottomDlg.SetBtnsVisible(true, 0);
     }
 
@@ -687,9 +687,9 @@ public class TilesMgr : MonoBehaviour
     {
         if (bFinalRound == true) {
             GameData.Instance().netControllClickable = false;
-            GameObject background = GameObject.Find("Canvas/GameBottom");
-            if (background != null) {
-                GameBottomDlg gameBottomDlg = background.GetComponent<GameBottomDlg>();
+            GameObject gameBottom = GameObject.Find("Canvas/GameBottom");
+            if (gameBottom != null) {
+                GameBottomDlg gameBottomDlg = gameBottom.GetComponent<GameBottomDlg>();
                 gameBottomDlg.UpdateHintBG(false, string.Empty);
             }
         }
@@ -697,8 +697,8 @@ public class TilesMgr : MonoBehaviour
 
     public void RefreshFlagCount()
     {
-        GameObject background = GameObject.Find("Canvas/GameBottom");
-        GameBottomDlg gameBottomDlg = background.GetComponent<GameBottomDlg>();
+        GameObject gameBottom = GameObject.Find("Canvas/GameBottom");
+        GameBottomDlg gameBottomDlg = gameBottom.GetComponent<GameBottomDlg>();
         int count = 0;
         if (GameData.Instance().curPlayer != null) {
             count = GetRemainFlagCount(GameData.Instance().curPlayer.flagColor);
@@ -706,18 +706,18 @@ public class TilesMgr : MonoBehaviour
         gameBottomDlg.UpdateFlagCount(count);
 
         GameObject topDlgObj = GameObject.Find("Canvas/GameTop");
-        GameTopDlg gameTopDig = topDlgObj.GetComponent<GameTopDlg>();
+        GameTopDlg gameTopDlg = topDlgObj.GetComponent<GameTopDlg>();
         // The AI game has two seats. Slot 1 always shows the purple count, and slot 0 shows the
         // current player's count.
         if (GameData.Instance().runMode == RunMode.AI) {
-            gameTopDig.UpdateFlagCount(0, count);
-            gameTopDig.UpdateFlagCount(1, GetRemainFlagCount(FlagColor.Purple));
+            gameTopDlg.UpdateFlagCount(0, count);
+            gameTopDlg.UpdateFlagCount(1, GetRemainFlagCount(FlagColor.Purple));
         }
         else {
             List<Player> playerList = GameData.Instance().playerList;
             for (int i = 0; i < playerList.Count; i++) {
                 int remainder = GetRemainFlagCount(playerList[i].flagColor);
-                gameTopDig.UpdateFlagCount(i, remainder);
+                gameTopDlg.UpdateFlagCount(i, remainder);
             }
         }
     }
@@ -857,9 +857,9 @@ public class TilesMgr : MonoBehaviour
             listscore.Add(score);
         }
 
-        GameObject background = GameObject.Find("Canvas") as GameObject;
-        if (background != null) {
-            Transform child = background.transform.Find("GameEnd") as Transform;
+        GameObject canvas = GameObject.Find("Canvas") as GameObject;
+        if (canvas != null) {
+            Transform child = canvas.transform.Find("GameEnd") as Transform;
             if (child != null) {
                 child.gameObject.SetActive(true);
                 GameEndDlg dlg = child.GetComponent<GameEndDlg>();
@@ -998,14 +998,14 @@ public class TilesMgr : MonoBehaviour
         }
 
         FlagData flagData = needDelFlagDataList[m_needDelFlagDataIndex];
-        GameObject gameTileTransform = GameObject.Find("TileRoot/Background");
+        GameObject tileBackground = GameObject.Find("TileRoot/Background");
 
         // Border objects are pooled. Only the shortfall is created, and the extras are left from
         // earlier rounds.
         int createCount = flagData.tileList.Count - completeBorderList.Count;
         for (int i = 0; i < createCount; i++) {
             GameObject tileborder = GameObject.Instantiate(completeTileBorder_Prefab);
-            tileborder.transform.SetParent(gameTileTransform.transform);
+            tileborder.transform.SetParent(tileBackground.transform);
             completeBorderList.Add(tileborder);
         }
 
