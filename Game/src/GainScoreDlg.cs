@@ -42,16 +42,16 @@ public class GainScoreDlg : MonoBehaviour
         //1=temple 2=field 3=road 4=city
         switch (flagPosType)
         {
-            case 1:
+            case (int)FlagPosType.Temple:
                 txt.text = string.Format("寺庙：+{0}分", score);
                 break;
-            case 2:
+            case (int)FlagPosType.Grass:
                 txt.text = string.Format("土地：+{0}分", score);
                 break;
-            case 3:
+            case (int)FlagPosType.Road:
                 txt.text = string.Format("道路：+{0}分", score);
                 break;
-            case 4:
+            case (int)FlagPosType.City:
                 txt.text = string.Format("城堡：+{0}分", score);
                 break;
             default:

@@ -34,7 +34,7 @@ public class GameBottomDlg : MonoBehaviour
         //刷新剩余旗子数
         Transform scoreTrans = transform.Find("FlagLeftCount");
         Text text = scoreTrans.GetComponent<Text>();
-        text.text = string.Format("{0}/7", nCount);
+        text.text = string.Format("{0}/{1}", nCount, GameData.maxFlagCount);
     }
 
     //更新剩余地块数量

@@ -401,7 +401,7 @@ public class TileController : MonoBehaviour
             subEdgeList.Add(flagPosInfo.subEdgeList[i]);
             // Type 2 (grass) also carries an edge kind per sub-edge; for other types
             // grassEdgeTypeList stays empty and is never read.
-            if (flagPosInfo.type == 2)
+            if (flagPosInfo.type == (int)FlagPosType.Grass)
             {
                 grassEdgeTypeList.Add(flagPosInfo.grassEdgeTypeList[i]);
             }
@@ -435,7 +435,7 @@ public class TileController : MonoBehaviour
             {
                 tcList.Add(nextTCList[i]);
                 subEdgeList.Add(nextSubEdgeList[i]);
-                if (flagPosInfo.type == 2)
+                if (flagPosInfo.type == (int)FlagPosType.Grass)
                 {
                     grassEdgeTypeList.Add(nextGrassEdgeTypeList[i]);
                 }
@@ -535,7 +535,7 @@ public class TileController : MonoBehaviour
                 {
                     nextTcList.Add(tileController);
                     nextSubEdgeList.Add(subEdgeList[i]);
-                    if (subEdgeType == 2)
+                    if (subEdgeType == (int)FlagPosType.Grass)
                     {
                         nextGrassEdgeTypeList.Add(grassEdgeTypeList[i]);
                     }
@@ -591,7 +591,7 @@ public class TileController : MonoBehaviour
                     if (list[i].subEdgeList[j] == targetSubEdge)
                     {
                         index = i;
-                        if (type == 2)	// 放在庄园上
+                        if (type == (int)FlagPosType.Grass)	// 放在庄园上
                         {
                             List<int> subEdgeListEx = new List<int>();
                             for (int k = 0; k < list[i].subEdgeList.Count; k++)
@@ -621,7 +621,7 @@ public class TileController : MonoBehaviour
                                 }
                             }
                         }
-                        else if (type == 3) 	// 放在路上
+                        else if (type == (int)FlagPosType.Road) 	// 放在路上
                         {
                             for (int k = 0; k < list[i].subEdgeList.Count; k++)
                             {
@@ -631,7 +631,7 @@ public class TileController : MonoBehaviour
                                 }
                             }
                         }
-                        else if (type == 4) 	// 放在城镇
+                        else if (type == (int)FlagPosType.City) 	// 放在城镇
                         {
                             List<int> subEdgeListEx = new List<int>();
                             for (int k = 0; k < list[i].subEdgeList.Count; k++)
@@ -787,7 +787,7 @@ public class TileController : MonoBehaviour
         bComplete = false;
         switch (type)
         {
-            case 1: 	// 寺庙
+            case (int)FlagPosType.Temple: 	// 寺庙
                 thisTC.GetScoreFromTemple(tileList);
                 // Nine means the monastery tile plus all eight surrounding tiles.
                 bComplete = (tileList.Count == 9);
@@ -802,7 +802,7 @@ public class TileController : MonoBehaviour
                 }
                 flagData.score = nScore;
                 return nScore;
-            case 2: 	// 庄园
+            case (int)FlagPosType.Grass: 	// 庄园
                 if (bFinalRound)
                 {
                     int s = thisTC.GetScoreFromGrass(flagData, bInAICalcMode);
@@ -813,7 +813,7 @@ public class TileController : MonoBehaviour
                 {
                     return 0;
                 }
-            case 3: 	// 道路
+            case (int)FlagPosType.Road: 	// 道路
                 List<TileFlagData> recordAllTileFlagDataList3 = new List<TileFlagData>();
                 bComplete = thisTC.GetCompleteFromRoad(flagData.tileFlagData, tileList, recordAllTileFlagDataList3, bFinalRound);
                 int nScore3 = 0;
@@ -827,7 +827,7 @@ public class TileController : MonoBehaviour
                 }
                 nScore3 = CalcScoreForAllTileFlagData(flagData, recordAllTileFlagDataList3, nScore3, bInAICalcMode);
                 return nScore3;
-            case 4: 	// 城镇
+            case (int)FlagPosType.City: 	// 城镇
                 List<TileFlagData> recordAllTileFlagDataList4 = new List<TileFlagData>();
                 bComplete = thisTC.GetCompleteFromCity(flagData.tileFlagData, tileList, recordAllTileFlagDataList4, bFinalRound);
                 int tempScore = CalcCityScore(tileList);
@@ -889,7 +889,7 @@ public class TileController : MonoBehaviour
         for (int i = 0; i < recordAllTileFlagDataList.Count; i++)
         {
             placedFD = recordAllTileFlagDataList[i].tc.placedFlagData;
-            if (placedFD != null && (int)placedFD.flagColor < 5 && recordAllTileFlagDataList[i].flagPosInfo == placedFD.tileFlagData.flagPosInfo)
+            if (placedFD != null && placedFD.flagColor < FlagColor.None && recordAllTileFlagDataList[i].flagPosInfo == placedFD.tileFlagData.flagPosInfo)
             {
                 nFlagDataColorIndex = (int)placedFD.flagColor;
                 arrayColorNum[nFlagDataColorIndex]++;
@@ -926,7 +926,7 @@ public class TileController : MonoBehaviour
                 for (int i = 0; i < recordAllTileFlagDataList.Count; i++)
                 {
                     placedFD = recordAllTileFlagDataList[i].tc.placedFlagData;
-                    if (placedFD != null && (int)placedFD.flagColor < 5 && recordAllTileFlagDataList[i].flagPosInfo == placedFD.tileFlagData.flagPosInfo && flagData != placedFD)
+                    if (placedFD != null && placedFD.flagColor < FlagColor.None && recordAllTileFlagDataList[i].flagPosInfo == placedFD.tileFlagData.flagPosInfo && flagData != placedFD)
                     {
                         nFlagDataColorIndex = (int)placedFD.flagColor;
                         if (nMaxColorNum == arrayColorNum[nFlagDataColorIndex])
@@ -997,7 +997,7 @@ public class TileController : MonoBehaviour
         for (int i = 0; i < allFlagPosInfoList.Count; i++)
         {
             FlagPosInfo flagPosInfo = allFlagPosInfoList[i];
-            if (flagPosInfo.type == 4)//城镇
+            if (flagPosInfo.type == (int)FlagPosType.City)//城镇
             {
                 List<TileController> tileList = new List<TileController>();
                 List<TileFlagData> recordAllTileFlagDataList = new List<TileFlagData>();
@@ -1373,7 +1373,7 @@ public class TileController : MonoBehaviour
                 {
                     nextTcList.Add(tileController);
                     nextSubEdgeList.Add(subEdgeList[i]);
-                    if (subEdgeType == 2)
+                    if (subEdgeType == (int)FlagPosType.Grass)
                     {
                         nextGrassEdgeTypeList.Add(grassEdgeTypeList[i]);
                     }

@@ -581,7 +581,7 @@ public class TileInfoMgr  {
 
                         // Only type 4 spots get this list here. Every type 4 spot on the tile gets
                         // the same one: tile 5's "4,10" becomes [3, 9].
-                        if(flagPosInfo.type == 4) {
+                        if(flagPosInfo.type == (int)FlagPosType.City) {
 
                             flagPosInfo.cityOwnGrassSubEdgeList = new List<int>();
                             if (twoSubEdgeID[i].Length > 0) {
@@ -621,7 +621,7 @@ public class TileInfoMgr  {
         for(int i= 0; i < flagPosInfoList.Count; i++) {
             // Second pass, run after every spot exists. Only type 2 spots get grassEdgeTypeList;
             // other types never get one here.
-            if(flagPosInfoList[i].type == 2) {
+            if(flagPosInfoList[i].type == (int)FlagPosType.Grass) {
                 FlagPosInfo flagPosInfo= flagPosInfoList[i];
 
                 //subEdgeList 始终是大的

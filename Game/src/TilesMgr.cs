@@ -642,7 +642,7 @@ public class TilesMgr : MonoBehaviour
         }
         // Each colour has 7 markers. The count is clamped at 0, so extra entries never give a
         // negative number.
-        int result = 7 - num;
+        int result = GameData.maxFlagCount - num;
         if (result < 0) {
             result = 0;
         }
