@@ -805,8 +805,7 @@ public class TileController : MonoBehaviour
             case (int)FlagPosType.Grass: 	// 庄园
                 if (bFinalRound)
                 {
-                    int s = thisTC.GetScoreFromGrass(flagData, bInAICalcMode);
-                    return s;
+                    return thisTC.GetScoreFromGrass(flagData, bInAICalcMode);
                 }
                 //非最终结算时，庄园得分为0
                 else

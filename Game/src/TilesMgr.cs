@@ -133,7 +133,7 @@ public class TilesMgr : MonoBehaviour
 
         GameObject imageTileSlot = GameObject.Find("Canvas/GameBottom/ImageTile");
 
-        curArrangeImg = Instantiate(imageTiles_Prefab[curTileID], Vector3.zero, Quaternion.identity, imageTileSlot.transform) as GameObject;
+        curArrangeImg = Instantiate(imageTiles_Prefab[curTileID], Vector3.zero, Quaternion.identity, imageTileSlot.transform);
         curArrangeImg.transform.localPosition = Vector3.zero;
     }
 
@@ -857,9 +857,9 @@ public class TilesMgr : MonoBehaviour
             listscore.Add(score);
         }
 
-        GameObject canvas = GameObject.Find("Canvas") as GameObject;
+        GameObject canvas = GameObject.Find("Canvas");
         if (canvas != null) {
-            Transform child = canvas.transform.Find("GameEnd") as Transform;
+            Transform child = canvas.transform.Find("GameEnd");
             if (child != null) {
                 child.gameObject.SetActive(true);
                 GameEndDlg dlg = child.GetComponent<GameEndDlg>();
@@ -938,7 +938,7 @@ public class TilesMgr : MonoBehaviour
 
     public void MoveCamera()
     {
-        GameObject mainCamera = GameObject.Find("Main Camera") as GameObject;
+        GameObject mainCamera = GameObject.Find("Main Camera");
         CameraController ctrl = mainCamera.GetComponent<CameraController>();
         TileController tc = newTile.GetComponent<TileController>();
         ctrl.MoveToTile(tc);
@@ -946,7 +946,7 @@ public class TilesMgr : MonoBehaviour
 
     public void ZoomInCamera()
     {
-        GameObject mainCamera = GameObject.Find("Main Camera") as GameObject;
+        GameObject mainCamera = GameObject.Find("Main Camera");
         CameraController ctrl = mainCamera.GetComponent<CameraController>();
         TileController tc = newTile.GetComponent<TileController>();
         ctrl.ZoomInTile(tc);
@@ -954,7 +954,7 @@ public class TilesMgr : MonoBehaviour
 
     public void ZoomOutCamera()
     {
-        GameObject mainCamera = GameObject.Find("Main Camera") as GameObject;
+        GameObject mainCamera = GameObject.Find("Main Camera");
         CameraController ctrl = mainCamera.GetComponent<CameraController>();
         ctrl.ZoomOutTile();
     }
@@ -981,12 +981,12 @@ public class TilesMgr : MonoBehaviour
         }
 
         FlagData flagData = needDelFlagDataList[m_needDelFlagDataIndex];
-        GameObject mainCamera = GameObject.Find("Main Camera") as GameObject;
+        GameObject mainCamera = GameObject.Find("Main Camera");
         CameraController ctrl = mainCamera.GetComponent<CameraController>();
         ctrl.MoveToTile(flagData.tileFlagData.tc);
 
         //显示加分情况
-        GameObject dlgObj = GameObject.Find("Canvas/GainScore") as GameObject;
+        GameObject dlgObj = GameObject.Find("Canvas/GainScore");
         GainScoreDlg dlg = dlgObj.GetComponent<GainScoreDlg>();
         dlg.ShowScore(flagData.flagColor, flagData.tileFlagData.flagPosInfo.type, flagData.tileList.Count, flagData.score);
     }
@@ -1075,14 +1075,13 @@ public class TilesMgr : MonoBehaviour
             return;
         }
 
-        TilesMgr tilesMgr = gameObject.GetComponentInParent<TilesMgr>();
         float baseDelay = 0.6f;
         if (bFinalRound) {
             baseDelay = 0.8f;
-            tilesMgr.m_nAnimFlagFly = 18 * needDelFlagDataList.Count;
+            m_nAnimFlagFly = 18 * needDelFlagDataList.Count;
         }
         else {
-            tilesMgr.m_nAnimFlagFly = 16 * needDelFlagDataList.Count;
+            m_nAnimFlagFly = 16 * needDelFlagDataList.Count;
         }
 
         Sequence sequence = DOTween.Sequence();

@@ -158,8 +158,7 @@ public class WebViewDlg_New : MonoBehaviour {
 
 	public string UTF8String(string input) {
 		System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding();
-		string result = encoding.GetString (encoding.GetBytes(input));
-		return result;
+		return encoding.GetString (encoding.GetBytes(input));
 	}
 	#endregion
 
