@@ -50,7 +50,7 @@ public class AudioManager : MonoBehaviour {
         efxSource.Play();
     }
 
-    public void PlayExfSound(AudioType soundType)
+    public void PlayEfxSound(AudioType soundType)
     {
         switch (soundType)
         {

@@ -63,7 +63,7 @@ public class BackTileController : MonoBehaviour
            return;
         }
 
-		AudioManager.Instance.PlayExfSound(AudioType.put_tile);
+		AudioManager.Instance.PlayEfxSound(AudioType.put_tile);
 		PlaceNewTile();
 	}
 	

@@ -76,7 +76,7 @@ public class CCS_BackTileController : MonoBehaviour {
         {
             return;
         }
-        AudioManager.Instance.PlayExfSound(AudioType.put_tile);
+        AudioManager.Instance.PlayEfxSound(AudioType.put_tile);
 
         PlaceNewTile();
     }

@@ -15,7 +15,7 @@ public class CCS_FlagBorderController : MonoBehaviour
         {
             return;
         }
-        AudioManager.Instance.PlayExfSound(AudioType.put_flag);
+        AudioManager.Instance.PlayEfxSound(AudioType.put_flag);
         TileController tileController = gameObject.GetComponentInParent<TileController>();
         tileController.PlaceFlag(this.transform);
 

@@ -14,7 +14,7 @@ public class FlagBorderController : MonoBehaviour
 			return;
 		}
 		
-		AudioManager.Instance.PlayExfSound(AudioType.put_flag);
+		AudioManager.Instance.PlayEfxSound(AudioType.put_flag);
 		TileController tileController = gameObject.GetComponentInParent<TileController>();
 		tileController.PlaceFlag(transform);
 		

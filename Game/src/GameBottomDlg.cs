@@ -116,7 +116,7 @@ public class GameBottomDlg : MonoBehaviour
     //OK
     public void OnClick_OK()
     {
-        AudioManager.Instance.PlayExfSound(AudioType.btn_click);
+        AudioManager.Instance.PlayEfxSound(AudioType.btn_click);
         
         switch (btnMode)
         {
@@ -241,7 +241,7 @@ public class GameBottomDlg : MonoBehaviour
     //Cancel
     public void OnClick_Cancel()
     {
-        AudioManager.Instance.PlayExfSound(AudioType.btn_click);
+        AudioManager.Instance.PlayEfxSound(AudioType.btn_click);
         
         GameObject tileRootObj = GameObject.Find("TileRoot");
         TilesMgr tilesMgr = tileRootObj.GetComponent<TilesMgr>();

@@ -100,11 +100,11 @@ public class GameEndDlg : MonoBehaviour {
         {
             if (winnerNameList.Contains(NetManager.Instance().userData.nickname))
             {
-                AudioManager.Instance.PlayExfSound(AudioType.game_win);
+                AudioManager.Instance.PlayEfxSound(AudioType.game_win);
             }
             else
             {
-                AudioManager.Instance.PlayExfSound(AudioType.game_lose);
+                AudioManager.Instance.PlayEfxSound(AudioType.game_lose);
             }
         }
 

@@ -17,7 +17,7 @@ public class PlayerInfoDlg : MonoBehaviour {
     public static UserData defaultUserData = null;
 
     public void OnClick_Close() {
-        AudioManager.Instance.PlayExfSound(AudioType.btn_click);
+        AudioManager.Instance.PlayEfxSound(AudioType.btn_click);
         Transform tran = GameObject.Find("Canvas").transform.Find("PlayerInfo");
         tran.gameObject.SetActive(false);
     }

@@ -24,7 +24,7 @@ public class QuitAppTip : MonoBehaviour
     //取消退出
     public void OnClick_Cancel() 
 	{
-        AudioManager.Instance.PlayExfSound(AudioType.btn_click);
+        AudioManager.Instance.PlayEfxSound(AudioType.btn_click);
 
         // Only hides the popup, so it can be shown again without being recreated.
         gameObject.SetActive(false);

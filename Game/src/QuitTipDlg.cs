@@ -5,12 +5,12 @@ using UnityEngine.SceneManagement;
 public class QuitTipDlg : MonoBehaviour {
 
     public void OnClick_Confirm() {
-        AudioManager.Instance.PlayExfSound(AudioType.btn_click);
+        AudioManager.Instance.PlayEfxSound(AudioType.btn_click);
         QuitGameCommonFunc();
     }
 
     public void OnClick_Cancel() {
-        AudioManager.Instance.PlayExfSound(AudioType.btn_click);
+        AudioManager.Instance.PlayEfxSound(AudioType.btn_click);
         Hide();
     }
 

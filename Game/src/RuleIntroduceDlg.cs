@@ -15,7 +15,7 @@ public class RuleIntroduceDlg : MonoBehaviour
     /// </summary>
     public void ReturnBtnClick()
     {
-        AudioManager.Instance.PlayExfSound(AudioType.btn_click);
+        AudioManager.Instance.PlayEfxSound(AudioType.btn_click);
 
         Transform webviewGo = transform.Find("WebView");
         if (webviewGo != null)

@@ -1035,7 +1035,7 @@ public class TilesMgr : MonoBehaviour
 
         Sequence sequence = DOTween.Sequence();
         sequence.OnStart(delegate () {
-            AudioManager.Instance.PlayExfSound(AudioType.settle_account);
+            AudioManager.Instance.PlayEfxSound(AudioType.settle_account);
         });
         sequence.Append(go.transform.DOScale(3.0f, 0.2f));
         sequence.Append(go.transform.DOScale(1.0f, 0.2f));
