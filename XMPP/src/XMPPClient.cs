@@ -767,13 +767,13 @@ namespace XMPP
         {
             if (isconnected)
             {
-                XMPP.protocol.client.Message groupchatMessage = new XMPP.protocol.client.Message();
-                groupchatMessage.Body = message;
-                groupchatMessage.Type = XMPP.protocol.client.MessageType.chat;
+                XMPP.protocol.client.Message chatMessage = new XMPP.protocol.client.Message();
+                chatMessage.Body = message;
+                chatMessage.Type = XMPP.protocol.client.MessageType.chat;
                 // This sends to the all user on the broadcast subdomain of the connected server,
                 // as in "all@broadcast.<server>".
-                groupchatMessage.To = "all@broadcast." + mConn.Server;
-                mConn.Send(groupchatMessage);
+                chatMessage.To = "all@broadcast." + mConn.Server;
+                mConn.Send(chatMessage);
             }
         }
 
@@ -781,13 +781,13 @@ namespace XMPP
         {
             if (isconnected)
             {
-                XMPP.protocol.client.Message groupchatMessage = new XMPP.protocol.client.Message();
-                groupchatMessage.Body = message;
-                groupchatMessage.Type = XMPP.protocol.client.MessageType.chat;
+                XMPP.protocol.client.Message chatMessage = new XMPP.protocol.client.Message();
+                chatMessage.Body = message;
+                chatMessage.Type = XMPP.protocol.client.MessageType.chat;
                 // The recipient is assumed to use the same resource as this client. For example,
                 // user "p1" with resource "game" becomes "p1@<server>/game".
-                groupchatMessage.To = username + "@" + mConn.Server + "/" + config.resource;
-                mConn.Send(groupchatMessage);
+                chatMessage.To = username + "@" + mConn.Server + "/" + config.resource;
+                mConn.Send(chatMessage);
             }
         }
 
@@ -795,13 +795,13 @@ namespace XMPP
         {
             if (isconnected)
             {
-                XMPP.protocol.client.Message groupchatMessage = new XMPP.protocol.client.Message();
-                groupchatMessage.Body = message;
-                groupchatMessage.Type = XMPP.protocol.client.MessageType.chat;
+                XMPP.protocol.client.Message chatMessage = new XMPP.protocol.client.Message();
+                chatMessage.Body = message;
+                chatMessage.Type = XMPP.protocol.client.MessageType.chat;
                 // The caller picks the resource, so this overload can reach a client that uses a
                 // different resource.
-                groupchatMessage.To = username + "@" + mConn.Server + "/" + resource;
-                mConn.Send(groupchatMessage);
+                chatMessage.To = username + "@" + mConn.Server + "/" + resource;
+                mConn.Send(chatMessage);
             }
         }
     }
