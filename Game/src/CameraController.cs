@@ -62,12 +62,12 @@ public class CameraController : MonoBehaviour
 		}
 		else if (Input.touchCount > 0)
 		{
-			newControl();
+			touchControl();
 		}
 	}
 	
 	
-	void newControl()
+	void touchControl()
 	{
 		if (Input.touchCount == 1)
 		{
